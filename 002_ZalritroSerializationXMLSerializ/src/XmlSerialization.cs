@@ -1,0 +1,48 @@
+using Zalritro.Serialization.Interfaces;
+using System.IO;
+
+using System.Xml.Serialization;
+using System.Text;
+
+namespace Zalritro.Serialization.XMLSerialization
+{
+    public class XmlSerialization : ISerializer
+    {
+        private XmlSerializer _serializer;
+        public T Deserialize<T>(string stream)
+        {
+           // The text is encoded as UTF-8 bytes before being parsed.
+           byte[] byteStream = System.Text.Encoding.UTF8.GetBytes(stream);
+           MemoryStream memStream = new MemoryStream(byteStream); 
+           return Deserialize<T>(memStream);
+        }
+
+        public T Deserialize<T>(Stream stream)
+        {
+            // A new serializer is built on each call because T can differ between calls, so the
+            // field only holds the most recent one.
+            _serializer = new XmlSerializer(typeof(T));
+            return (T)_serializer.Deserialize(stream);
+        }
+
+
+        public void Serialize<T>(T item, out string stream)
+        {
+            Stream memStream = new MemoryStream();
+            Serialize(item, memStream);
+
+            StreamReader reader = new StreamReader(memStream);
+            stream = reader.ReadToEnd(); ;
+
+        }
+
+        public void Serialize<T>(T item, Stream stream)
+        {
+            _serializer = new XmlSerializer(typeof(T));
+            _serializer.Serialize(stream, item);
+            // Rewinding lets the string overload read the XML from the start, and it requires a
+            // seekable stream.
+            stream.Position = 0;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Zalritro.Messaging.RPC;
+
+namespace Zalritro.RemoteProcess.Messaging
+{
+    /// <summary>
+    /// Derives from the RpcResponse in Zalritro.Messaging.RPC.
+    /// </summary>
+    public class RpcMessageResponse : RpcResponse
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace Zalritro.RemoteProcess.Server
+{
+    public class ExecuteResponse
+    {
+        public enum StatusEnum
+        {
+            Success = 1,
+            Fail = 2
+        }
+
+        /// <summary>
+        /// The status values start at 1, so a default of 0 is neither Success nor Fail.
+        /// </summary>
+        public StatusEnum Status { get; set; }
+        public byte[] Result { get; set; }
+        public Dictionary<string, object> AuditMessage { get; set; }
+    }
+}
