@@ -5,7 +5,6 @@ using Amazon.Runtime;
 using Amazon.S3;
 using Amazon.Util;
 using PostSharp.Aspects;
-using PostSharp.Serialization;
 using Obvivan.Logging.Aspects;
 
 namespace Obvivan.DocStorage.S3

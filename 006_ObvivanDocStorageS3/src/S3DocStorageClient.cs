@@ -8,7 +8,6 @@ using Amazon.Runtime;
 using Amazon.S3;
 using Amazon.S3.Model;
 using PostSharp.Aspects;
-using PostSharp.Reflection;
 using Obvivan.DocStorage.Client;
 using Obvivan.DocStorage.S3.Serialization.Interface;
 using Obvivan.DocStorage.S3.Serialization.Serializers;

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using PostSharp.Aspects;
 using Obvivan.Logging.Aspects.Extensions;
 using Obvivan.Logging.Interfaces;
@@ -46,6 +46,15 @@ namespace Obvivan.Logging
         private static extern void QueryPerformanceFrequency(ref long freq);
 
         public LogLevel LogLevel { get; set; }
+
+        public GeneralLogginigAspect()
+        {
+        }
+
+        public GeneralLogginigAspect(LogLevel logLevel)
+        {
+            LogLevel = logLevel;
+        }
         
         /// <summary>
         /// Method executed at runtime. Initializes the aspect instance.

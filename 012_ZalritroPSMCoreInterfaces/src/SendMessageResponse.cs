@@ -9,6 +9,11 @@ namespace Zalritro.PSM.Core.Interfaces
         /// </summary>
         public String MessageId { get; set; }
 
+        /// <summary>
+        /// Succeed unless the sender says otherwise.
+        /// </summary>
+        public MessageProcessingStatus Status { get; set; }
+
         public override String ToString()
         {
             return String.Format("MessageId = {0}", MessageId);

@@ -32,7 +32,7 @@ namespace Zalritro.PSM.Interceptors
         public string Intercept(string inputMessage, SimpleMessageAction direction)
         {
             // Perform the message compress/decompress operation.
-            inputMessage = direction == SimpleMessageAction.Compress ? 
+            inputMessage = direction == SimpleMessageAction.Send ? 
                            CompressionManagement.Compress(inputMessage) : 
                            CompressionManagement.Decompress(inputMessage);
 
@@ -48,9 +48,9 @@ namespace Zalritro.PSM.Interceptors
         public async Task<string> InterceptAsync(string inputMessage, SimpleMessageAction direction)
         {
 
-            // Any direction other than Compress decompresses, so a new enum value would be treated
+            // Any direction other than Send decompresses, so a new enum value would be treated
             // as Decompress.
-            inputMessage = direction == SimpleMessageAction.Compress ?
+            inputMessage = direction == SimpleMessageAction.Send ?
                            await CompressionManagement.CompressAsync(inputMessage) :
                            await CompressionManagement.DecompressAsync(inputMessage);
             if (InnerInterceptor == null)

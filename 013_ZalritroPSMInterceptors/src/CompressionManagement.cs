@@ -1,4 +1,3 @@
-using PostSharp;
 using Obvivan.Logging;
 using System;
 using System.IO;

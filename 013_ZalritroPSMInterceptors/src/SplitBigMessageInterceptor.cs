@@ -52,7 +52,7 @@ namespace Zalritro.PSM.Interceptors {
 				return await SendMessageHandler(inputMessage);
 			}
 
-			if (direction == SimpleMessageAction.Receive) {
+			if (direction == SimpleMessageAction.Received) {
 				return await ReceiveMessageHandler(inputMessage);
 			}
 

@@ -49,7 +49,7 @@ namespace Zalritro.PSM.TransportBindings.SNS
             {
                 // The interceptor's result replaces the body, so whatever it returns is exactly
                 // what gets published.
-                messageBody = await Interceptor.InterceptAsync(messageBody, SimpleMessageAction.BeforeSend).ConfigureAwait(false);
+                messageBody = await Interceptor.InterceptAsync(messageBody, SimpleMessageAction.Send).ConfigureAwait(false);
             }
 
             var snsMessage = new PublishRequest { Message = messageBody, TopicArn = _topicArn };
@@ -68,7 +68,7 @@ namespace Zalritro.PSM.TransportBindings.SNS
             if (Interceptor != null)
             {
                 // Error reports go through the same interceptor and topic as ordinary messages.
-                messageBody = await Interceptor.InterceptAsync(messageBody, SimpleMessageAction.BeforeSend).ConfigureAwait(false);
+                messageBody = await Interceptor.InterceptAsync(messageBody, SimpleMessageAction.Send).ConfigureAwait(false);
             }
 
             var snsMessage = new PublishRequest { Message = messageBody, TopicArn = _topicArn };

@@ -8,6 +8,7 @@ using Amazon.SQS.Model;
 using Zalritro.PSM.Core.Interfaces;
 using Zalritro.PSM.Core.Interfaces.Selftests;
 using Zalritro.Serialization.Interfaces;
+using DeleteMessageRequest = Zalritro.PSM.Core.Interfaces.DeleteMessageRequest;
 
 namespace Zalritro.PSM.TransportBindings.SQS
 {
@@ -96,7 +97,7 @@ namespace Zalritro.PSM.TransportBindings.SQS
             {
                 try
                 {
-                    text = await Interceptor.InterceptAsync(text, SimpleMessageAction.Receive).ConfigureAwait(false);
+                    text = await Interceptor.InterceptAsync(text, SimpleMessageAction.Received).ConfigureAwait(false);
                 }
                 catch (Exception e)
                 {

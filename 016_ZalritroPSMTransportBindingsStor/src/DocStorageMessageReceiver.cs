@@ -76,7 +76,7 @@ namespace Zalritro.PSM.TransportBindings.Storage
 			{
 				try
 				{
-					body = await Interceptor.InterceptAsync(body, SimpleMessageAction.ReceiveFromQueue).ConfigureAwait(false);
+					body = await Interceptor.InterceptAsync(body, SimpleMessageAction.Received).ConfigureAwait(false);
 				}
 				catch (Exception ex)
 				{

@@ -3,7 +3,7 @@ using System.Configuration;
 namespace Zalritro.RPM.Client.Factory
 {
     [ConfigurationCollection(typeof(ClientElement), CollectionType = ConfigurationElementCollectionType.BasicMapAlternate)]
-    public class ClientsCollection : ConfigurationElementCollection
+    public partial class ClientsCollection : ConfigurationElementCollection
     {
         private const string ELEMENT_NAME = "Client";
 
@@ -26,31 +26,9 @@ namespace Zalritro.RPM.Client.Factory
             return elementName == ELEMENT_NAME;
         }
 
-        protected override ConfigurationElement CreateNewElement()
-        {
-            return new ClientElement();
-        }
-
-        /// <summary>
-        /// Entries are keyed by RegionName; CurrentRegion is not checked against these keys.
-        /// </summary>
-        protected override object GetElementKey(ConfigurationElement element)
-        {
-            return ((ClientElement)element).RegionName;
-        }
-
         public ClientElement this[int idx]
         {
             get { return (ClientElement)BaseGet(idx); }
-        }
-
-        /// <summary>
-        /// This is an attribute of the collection element itself, not of a Client entry.
-        /// </summary>
-        [ConfigurationProperty("CurrentRegion")]
-        public string CurrentRegion
-        {
-            get { return (string)this["CurrentRegion"]; }
         }
     }
 }

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 
 namespace Zalritro.RPM.Client.Factory {
-	[ConfigurationCollection(typeof(ClientElement))]
-	public class ClientsCollection : ConfigurationElementCollection, IEnumerable<ClientElement> {
+	public partial class ClientsCollection : ConfigurationElementCollection, IEnumerable<ClientElement> {
 
 		/// <summary>
 		/// Defaults to IL when the attribute is absent.

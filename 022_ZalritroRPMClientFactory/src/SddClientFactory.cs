@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Zalritro.RemoteProcess.SDD.Interfaces;
 
 namespace Zalritro.RPM.Client.Factory {

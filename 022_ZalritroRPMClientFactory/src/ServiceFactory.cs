@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
 using Microsoft.Practices.Unity.Configuration;
 using Zalritro.PSM.Core.Interfaces;
 using Obvivan.Logging.Interfaces;

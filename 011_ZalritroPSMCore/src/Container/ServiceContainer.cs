@@ -1,4 +1,3 @@
-using PostSharp.Extensibility;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -53,7 +53,7 @@ namespace Zalritro.PSM.Core.Receivers
             // cancellationToken, is what reaches the inner receiver. The caller's token goes to
             // Poller.Do separately.
             return await
-               Poller.Do<GetMessageResponse<T>>(async timeoutToken => await InnerMessageReceiver.GetMessageAsync(request, timeoutToken), Timeout, TimeToWait, cancellationToken);
+               Poller.Do<GetMessageResponse<T>>(async timeoutToken => { var r = await InnerMessageReceiver.GetMessageAsync(request, timeoutToken); return new DoResult<GetMessageResponse<T>>() { Result = r, IsSuccess = r != null }; }, Timeout, TimeToWait, cancellationToken);
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace Zalritro.PSM.Core.Receivers
         public override async Task<List<GetMessageResponse<T>>> GetMessagesAsync(GetMessagesRequest request, CancellationToken cancellationToken = new CancellationToken())
         {
             return await
-               Poller.Do<List<GetMessageResponse<T>>>(async timeoutToken => await InnerMessageReceiver.GetMessagesAsync(request, timeoutToken), Timeout, TimeToWait, cancellationToken);
+               Poller.Do<List<GetMessageResponse<T>>>(async timeoutToken => { var r = await InnerMessageReceiver.GetMessagesAsync(request, timeoutToken); return new DoResult<List<GetMessageResponse<T>>>() { Result = r, IsSuccess = r != null && r.Count > 0 }; }, Timeout, TimeToWait, cancellationToken);
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace Zalritro.PSM.Core.Senders
         {
             try
             {
-                // Poller.Do keeps calling the delegate until it reports Done or the time limit
+                // Poller.Do keeps calling the delegate until it reports IsSuccess or the time limit
                 // passes, pausing TimeToWait between tries; the caller's token is also passed in.
                 return await Poller.Do(async timeoutToken =>
                 {
@@ -56,9 +56,9 @@ namespace Zalritro.PSM.Core.Senders
                     // Only Succeed ends the polling; any other status is kept as the latest Result
                     // and another try follows.
                     if (resp.Status == MessageProcessingStatus.Succeed)
-                        return new DoResult<SendMessageResponse>() { Result = resp, Done = true };
+                        return new DoResult<SendMessageResponse>() { Result = resp, IsSuccess = true };
                     else
-                        return new DoResult<SendMessageResponse>() { Result = resp, Done = false };
+                        return new DoResult<SendMessageResponse>() { Result = resp, IsSuccess = false };
   
                 }, this.Timeout, this.TimeToWait, cancellationToken);
             }
@@ -80,9 +80,9 @@ namespace Zalritro.PSM.Core.Senders
                     // ends the polling.
                     var resp = await this.InnerMessageSender.SendExceptionAsync(message, timeoutToken);
                     if (resp.Status == MessageProcessingStatus.Succeed)
-                        return new DoResult<SendMessageResponse>() { Result = resp, Done = true };
+                        return new DoResult<SendMessageResponse>() { Result = resp, IsSuccess = true };
                     else
-                        return new DoResult<SendMessageResponse>() { Result = resp, Done = false };
+                        return new DoResult<SendMessageResponse>() { Result = resp, IsSuccess = false };
                 }, this.Timeout, this.TimeToWait, cancellationToken);
             }
             catch (Exception)

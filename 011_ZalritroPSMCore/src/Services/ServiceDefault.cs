@@ -39,11 +39,11 @@ namespace Zalritro.PSM.Core.Services
         {
             // Checked once without the lock and again inside it, so concurrent Start calls launch
             // only one worker.
-            if (State == ServiceStatesEnum.Stopped || State == ServiceStatesEnum.Failed)
+            if (State == ServiceStatesEnum.Stopped || State == ServiceStatesEnum.Faulted)
             {
                 lock (_syncLock)
                 {
-                    if (State == ServiceStatesEnum.Stopped || State == ServiceStatesEnum.Failed)
+                    if (State == ServiceStatesEnum.Stopped || State == ServiceStatesEnum.Faulted)
                     {
                         return StartExec();
                     }
@@ -63,13 +63,13 @@ namespace Zalritro.PSM.Core.Services
                 // invalid value leaves the service Failed with that exception attached.
                 if (MaxReadMessageCount <= 0)
                 {
-                    ChangeState(ServiceStatesEnum.Failed, new ArgumentOutOfRangeException("MaxReadMessageCount", "value must be greater than 0"));
+                    ChangeState(ServiceStatesEnum.Faulted, new ArgumentOutOfRangeException("MaxReadMessageCount", "value must be greater than 0"));
                     return false;
                 }
 
                 if (MaxConcurrentThreads <= 0)
                 {
-                    ChangeState(ServiceStatesEnum.Failed, new ArgumentOutOfRangeException("MaxConcurrentThreads", "value must be greater than 0"));
+                    ChangeState(ServiceStatesEnum.Faulted, new ArgumentOutOfRangeException("MaxConcurrentThreads", "value must be greater than 0"));
                     return false;
                 }
 
@@ -81,7 +81,7 @@ namespace Zalritro.PSM.Core.Services
                 // finished, not when it first awaits. StopExec waits on this task.
                 _mainWorker = Task.Factory.StartNew(() => { return StartWorker(); }, _cancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default).Unwrap();
 
-                ChangeState(ServiceStatesEnum.Running);
+                ChangeState(ServiceStatesEnum.Started);
 
                 return true;
             }
@@ -205,6 +205,12 @@ namespace Zalritro.PSM.Core.Services
             {
                 throw;
             }
+            finally
+            {
+                // Frees the handler's slot, so the next message can start.
+                Interlocked.Decrement(ref _messagesInProgressCount);
+                _incomingMessageSlot.Release();
+            }
         }
 
         /// <summary>
@@ -297,11 +303,11 @@ namespace Zalritro.PSM.Core.Services
 
         public override bool Stop()
         {
-            if (State == ServiceStatesEnum.Running)
+            if (State == ServiceStatesEnum.Started)
             {
                 lock (_syncLock)
                 {
-                    if (State == ServiceStatesEnum.Running)
+                    if (State == ServiceStatesEnum.Started)
                     {
                         return StopExec();
                     }
@@ -333,7 +339,7 @@ namespace Zalritro.PSM.Core.Services
 
                     // On timeout, the state goes back to Running even though cancellation has
                     // already been requested.
-                    ChangeState(ServiceStatesEnum.Running);
+                    ChangeState(ServiceStatesEnum.Started);
                     return false;
                 }
                 catch (AggregateException ae)
