@@ -103,9 +103,10 @@ namespace Zalritro.PSM.Core.Clients
             //run until actual task cancel
             while (linkedTokenSource.IsCancellationRequested == false)
             {
-                // A receive cancelled by the lifetime token throws out of the loop rather than
-                // ending it quietly, which is what the caller's catch relies on.
-                var response = await _receiver.GetMessageAsync(new GetMessageRequest() { Address = address }, linkedTokenSource.Token);
+                // The lifetime does not cut a receive short: the receive ends by itself (null when
+                // nothing came), and the check above then ends the listener with what it gathered.
+                // Only a cancellation by the caller throws, to the caller's catch.
+                var response = await _receiver.GetMessageAsync(new GetMessageRequest() { Address = address }, cancellationToken);
 
                 //it returns null after timeout
                 if (response != null)
@@ -131,8 +132,7 @@ namespace Zalritro.PSM.Core.Clients
                 }
             }
 
-            // Reached only when the token turns cancelled between receives; the lists are never
-            // shared between listeners.
+            // Reached once the lifetime has ended; the lists are never shared between listeners.
             return result;
         }
     }
