@@ -81,11 +81,11 @@ namespace ReadinessTool.Client {
         }
 
         public static void HandleSenseMessageSentEvent(object sender, bool success, string region) {
-
+            LogManager.GetLogger(typeof(MessageHandling)).InfoFormat("Sense message sent for region {0}: {1}", region, success ? "succeeded" : "failed");
         }
 
         public static void ForLog(Exception ex) {
-            
+            LogManager.GetLogger(typeof(MessageHandling)).Error(ex.Message, ex);
         }
     }
 

@@ -35,6 +35,9 @@ namespace ReadinessTool.Client
         [GeneralLogginigAspect(LogLevel.Error)]
         static void Main(string[] args)
         {
+            // log4net applies the XmlConfigurator attribute of the assembly whose call creates its
+            // repository, so this assembly calls it before the libraries' loggers do.
+            log4net.LogManager.GetLogger(typeof(Program));
             // A proxy is set only when at least a url and a port are passed; a single argument is
             // ignored.
             if (args.Length > 1)
