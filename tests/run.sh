@@ -13,6 +13,7 @@ if [ -z "${AWS_ENDPOINT_URL:-}" ]; then
   export AWS_ENDPOINT_URL=http://127.0.0.1:$port
   for _ in $(seq 50); do curl -s "$AWS_ENDPOINT_URL" >/dev/null && break; sleep 0.2; done
 fi
-dotnet test tests/ReadinessTool.Tests.csproj --no-build "$@" | tee /tmp/dotnet-test.log
+log=$(mktemp)
+dotnet test tests/ReadinessTool.Tests.csproj --no-build "$@" | tee "$log"
 # The plain closing line: N passed, N failed.
-sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\).*/\2 passed, \1 failed/p' /tmp/dotnet-test.log | tail -1
+sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\).*/\2 passed, \1 failed/p' "$log" | tail -1
