@@ -60,7 +60,7 @@ namespace Zalritro.PSM.Core.Services
                 ChangeState(ServiceStatesEnum.Starting);
 
                 // The limits are checked before the token source and semaphore are created. An
-                // invalid value leaves the service Failed with that exception attached.
+                // invalid value leaves the service Faulted with that exception attached.
                 if (MaxReadMessageCount <= 0)
                 {
                     ChangeState(ServiceStatesEnum.Faulted, new ArgumentOutOfRangeException("MaxReadMessageCount", "value must be greater than 0"));
@@ -337,7 +337,7 @@ namespace Zalritro.PSM.Core.Services
                         return true;
                     }
 
-                    // On timeout, the state goes back to Running even though cancellation has
+                    // On timeout, the state goes back to Started even though cancellation has
                     // already been requested.
                     ChangeState(ServiceStatesEnum.Started);
                     return false;
