@@ -118,6 +118,12 @@ namespace ReadinessTool.Tests
                 .HandleMessageAsync(other, CancellationToken.None);
             body = JsonConvert.DeserializeObject<RpcResponse>(foreign.Body);
             Assert.Equal(new object[] { false, 10, other.Header.TrackId }, new object[] { body.IsSuccessful, body.Code, body.TrackId });
+            // No reply came back for the request's TrackId: reported once as NoResult.
+            Assert.True(Psm.Eventually(() => events.Count == 2));
+            Assert.Equal(2, sense.Reports.Count);
+            var report = sense.Reports.Last();
+            Assert.Equal(new object[] { "NoResult", other.Header.TrackId, true }, new object[] { report.RoundTripStatus, report.TrackId, events.Last() });
+            Assert.NotEqual(default(DateTime), report.Timimg.ResponseRecieved);
         }
 
         [Fact]

@@ -14,7 +14,8 @@ namespace ReadinessTool.Tests
         static byte[] Raw(string bucket, string key)
         {
             var copy = new MemoryStream();
-            Aws.S3().GetObject(bucket, key).ResponseStream.CopyTo(copy);
+            using (var response = Aws.S3().GetObject(bucket, key))
+                response.ResponseStream.CopyTo(copy);
             return copy.ToArray();
         }
 
@@ -34,6 +35,25 @@ namespace ReadinessTool.Tests
             Assert.True(s3.Remove("k"));
             Assert.False(s3.Remove("k"));
             Assert.False(await s3.RemoveAsync("k"));
+        }
+
+        [Fact]
+        public async Task EveryGetResponseIsReleased()
+        {
+            // Store(Replace) and Remove read the key without reading its body: 60 such reads, more than the client's 50 connections.
+            var s3 = new S3DocStorageClient(Aws.S3(), Aws.NewBucket());
+            var calls = Task.Run(() =>
+            {
+                for (var i = 0; i < 30; i++)
+                {
+                    Assert.True(s3.Store(StoreMode.Add, "k", i));
+                    Assert.True(s3.Store(StoreMode.Replace, "k", i + 1));
+                    Assert.Equal(i + 1, s3.Get<int>("k"));
+                    Assert.True(s3.Remove("k"));
+                }
+            });
+            Assert.True(await Task.WhenAny(calls, Task.Delay(TimeSpan.FromSeconds(30))) == calls, "the calls stalled: responses keep their connections");
+            await calls;
         }
 
         [Fact]

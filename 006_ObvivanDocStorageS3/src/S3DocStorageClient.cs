@@ -86,7 +86,7 @@ namespace Obvivan.DocStorage.S3
 
         public async Task<T> GetAsync<T>(string key, CancellationToken cancellationToken = new CancellationToken())
         {
-            var getObjectResponse = await TryGetAsync(key, cancellationToken);
+            using (var getObjectResponse = await TryGetAsync(key, cancellationToken))
             return getObjectResponse == null
                 ? default(T)
                 : _serializer.Deserialize<T>(getObjectResponse.ResponseStream);
@@ -99,6 +99,7 @@ namespace Obvivan.DocStorage.S3
             if (getObjectResponse == null)
                 return false;
             getObjectResponse.WriteResponseStreamToFile(filePath);
+            getObjectResponse.Dispose();
             return true;
         }
         //Store
@@ -140,7 +141,7 @@ namespace Obvivan.DocStorage.S3
         //Remove
         public bool Remove(string key)
         {
-            if (Task.Factory.StartNew(() => TryGetAsync(key)).Result.Result == null)
+            if (!Task.Factory.StartNew(() => ExistsAsync(key)).Result.Result)
                 return false;
             DeleteObjectRequest deleteObjectRequest = new DeleteObjectRequest
             {
@@ -154,7 +155,7 @@ namespace Obvivan.DocStorage.S3
 
         public async Task<bool> RemoveAsync(string key, CancellationToken cancellationToken = new CancellationToken())
         {
-            if (Task.Factory.StartNew(() => TryGetAsync(key, cancellationToken), cancellationToken).Result.Result == null)
+            if (!Task.Factory.StartNew(() => ExistsAsync(key, cancellationToken), cancellationToken).Result.Result)
                 return false;
             DeleteObjectRequest deleteObjectRequest = new DeleteObjectRequest
             {
@@ -179,11 +180,11 @@ namespace Obvivan.DocStorage.S3
         private async Task<bool> AddAsync(StoreMode mode, string key, object value, 
             CancellationToken cancellationToken = new CancellationToken())
         {
-            if (mode == StoreMode.Add && TryGetAsync(key, cancellationToken).Result != null)
+            if (mode == StoreMode.Add && ExistsAsync(key, cancellationToken).Result)
             {
                 throw new Exception("AddAsync : The mode is 'Add' but the key already exist.");
             }
-            if (mode == StoreMode.Replace && TryGetAsync(key, cancellationToken).Result == null)
+            if (mode == StoreMode.Replace && !ExistsAsync(key, cancellationToken).Result)
             {
                 throw new Exception("AddAsync : The mode is 'Replace' but the key doesn't exist.");
             }
@@ -204,11 +205,11 @@ namespace Obvivan.DocStorage.S3
         public async Task<bool> AddFileAsync(StoreMode mode, string key, string filePath,
            CancellationToken cancellationToken = new CancellationToken())
         {
-            if (mode == StoreMode.Add && TryGetAsync(key, cancellationToken).Result != null)
+            if (mode == StoreMode.Add && ExistsAsync(key, cancellationToken).Result)
             {
                 throw new Exception("AddAsync : The mode is 'Add' but the key already exist.");
             }
-            if (mode == StoreMode.Replace && TryGetAsync(key, cancellationToken).Result == null)
+            if (mode == StoreMode.Replace && !ExistsAsync(key, cancellationToken).Result)
             {
                 throw new Exception("AddAsync : The mode is 'Replace' but the key doesn't exist.");
             }
@@ -247,6 +248,12 @@ namespace Obvivan.DocStorage.S3
 
                 return null;
             }
+        }
+
+        private async Task<bool> ExistsAsync(string key, CancellationToken cancellationToken = new CancellationToken())
+        {
+            using (var response = await TryGetAsync(key, cancellationToken))
+                return response != null;
         }
 
         public T GetWithLock<T>(string key)

@@ -69,8 +69,8 @@ namespace Zalritro.RemoteProcess.Client
             var roundTripStart = DateTime.UtcNow;
             RpcMessageResponse result = null;
             Exception exception = null;
-            // Marks a null reply from the handler. The substitute reply is still returned to the
-            // caller, but the report goes out as "NoResult" rather than "OK".
+            // Marks a null reply from the handler, or one for another TrackId. The substitute reply
+            // is still returned to the caller, but the report goes out as "NoResult" rather than "OK".
             bool mergeReturnedNull = false;
             try
             {
@@ -133,6 +133,7 @@ namespace Zalritro.RemoteProcess.Client
                 };
                 result = new RpcMessageResponse();
                 result.Body = JsonConvert.SerializeObject(rpcResponse);
+                mergeReturnedNull = true;
 
                 _logger.Error("RpcHandler received response that contains track id different than the one that was sent. This means there is a mismatch between the sent and received messages.");
             }
@@ -184,7 +185,7 @@ namespace Zalritro.RemoteProcess.Client
             {
                 // This branch reads response.Header.Timing and response.Result, so it is reached
                 // only with a reply that came back from the handler. The error replies built above
-                // have no Header or Result set.
+                // have no Header or Result set, and are reported as "Exception" or "NoResult".
                 sendRequest = new SendRequest
                 {
                     RoundTripStatus = "OK",
