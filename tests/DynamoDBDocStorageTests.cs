@@ -28,12 +28,13 @@ namespace ReadinessTool.Tests
             var db = new DynamoDBDocStorageClient(Aws.DynamoDB(), Aws.NewTable());
             db.Store(StoreMode.Add, "old", "x");
             var start = DateTime.UtcNow;
-            db.Store(StoreMode.Add, "x", "x");
-            db.Store(StoreMode.Add, "y", "y");
+            // Three items of 390 KB pass the 1 MB that one scan page holds.
+            foreach (var id in new[] { "x", "y", "z" })
+                db.Store(StoreMode.Add, id, new string('p', 390000));
             var end = DateTime.UtcNow;
             db.Store(StoreMode.Add, "late", "x");
-            Assert.Equal(new[] { "x", "y" }, db.GetIdsByCreateDateFilter(start, end).OrderBy(id => id));
-            Assert.Equal(new[] { "x", "y" }, (await db.GetIdsByCreateDateFilterAsync(start, end)).OrderBy(id => id));
+            Assert.Equal(new[] { "x", "y", "z" }, db.GetIdsByCreateDateFilter(start, end).OrderBy(id => id));
+            Assert.Equal(new[] { "x", "y", "z" }, (await db.GetIdsByCreateDateFilterAsync(start, end)).OrderBy(id => id));
             Assert.Empty(db.GetIdsByCreateDateFilter(start.AddDays(-2), start.AddDays(-1)));
         }
     }

@@ -58,6 +58,20 @@ namespace ReadinessTool.Tests
                 Assert.Equal(calls, last);
             }
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), watch.Elapsed.ToString());
+
+            // Cancelled before the start: no attempt runs and the typed Do gives the default.
+            Assert.Equal(0, await Poller.Do(token => Task.FromResult(new DoResult<int> { IsSuccess = true, Result = 1 }), TimeSpan.FromMinutes(1), Pause, new CancellationToken(true)));
+
+            // Once Do has returned, neither its timer nor the caller's token reaches the token it handed out.
+            var handed = new System.Collections.Generic.List<CancellationToken>();
+            using (var caller = new CancellationTokenSource())
+            {
+                await Poller.Do(token => { handed.Add(token); return Task.CompletedTask; }, TimeSpan.FromMilliseconds(50), Pause, caller.Token);
+                await Poller.Do(token => { handed.Add(token); return Task.FromResult(new DoResult<int> { IsSuccess = true }); }, TimeSpan.FromMilliseconds(50), Pause, caller.Token);
+                await Task.Delay(200);
+                caller.Cancel();
+            }
+            Assert.All(handed, token => Assert.False(token.IsCancellationRequested));
         }
     }
 }

@@ -48,11 +48,11 @@ namespace ReadinessTool.Tests
             for (var i = 1; i <= 5; i++)
                 MessagesQueueManagement.PushMessageToQueue(Message("m" + i));
 
-            // Room is made for the carried results and the failed one: the queue is cut to 5 - 2 and
+            // Room is made for the carried results and the failed one: the queue is cut to 5 - 2 - 1 and
             // then 2 + 1 are added.
             MessagesQueueManagement.PushMessageToQueue(Message("failed", "no reply", Message("a"), Message("b")));
 
-            Assert.Equal(new[] { "m3", "m4", "m5", "a", "b", "failed" }, Drain());
+            Assert.Equal(new[] { "m4", "m5", "a", "b", "failed" }, Drain());
         }
 
         [Fact]

@@ -22,9 +22,12 @@ namespace ReadinessTool.Tests
         [Fact]
         public async Task StoreGetRemoveByMode()
         {
-            var s3 = new S3DocStorageClient(Aws.S3(), Aws.NewBucket());
+            var bucket = Aws.NewBucket();
+            var s3 = new S3DocStorageClient(Aws.S3(), bucket);
             Assert.True(s3.Store(StoreMode.Add, "k", "first"));
             Assert.Equal("first", s3.Get<string>("k"));
+            // Stored objects stay private unless GrantPublicAccessForFiles is set.
+            Assert.DoesNotContain(Aws.S3().GetACL(new Amazon.S3.Model.GetACLRequest { BucketName = bucket, Key = "k" }).AccessControlList.Grants, g => g.Grantee.URI != null);
             var e = Assert.Throws<AggregateException>(() => s3.Store(StoreMode.Add, "k", "again"));
             Assert.Equal("AddAsync : The mode is 'Add' but the key already exist.", e.InnerException.Message);
             e = Assert.Throws<AggregateException>(() => s3.Store(StoreMode.Replace, "missing", "x"));
@@ -101,6 +104,10 @@ namespace ReadinessTool.Tests
             Assert.Equal(formatted, Raw(bucket, "s"));
             Assert.Equal("abc", binary.Get<string>("s"));
             Assert.Equal(formatted, ((MemoryStream)await binary.GetAsync<Stream>("s")).ToArray());
+            // Only the requested type is read back: a stored object of another type is refused, not created.
+            Assert.True(binary.Store(StoreMode.Rewrite, "v", new Version(1, 2)));
+            Assert.Equal(new Version(1, 2), binary.Get<Version>("v"));
+            Assert.IsType<System.Runtime.Serialization.SerializationException>(Assert.Throws<AggregateException>(() => binary.Get<string>("v")).InnerException);
         }
     }
 }

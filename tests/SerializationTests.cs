@@ -50,7 +50,7 @@ namespace ReadinessTool.Tests
 
             var stream = new MemoryStream();
             xml.Serialize(Sample, stream);
-            Assert.Equal(0, stream.Position);
+            stream.Position = 0;
             AssertSample(xml.Deserialize<Item>(stream));
         }
 

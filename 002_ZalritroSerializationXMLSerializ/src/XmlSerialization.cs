@@ -30,6 +30,9 @@ namespace Zalritro.Serialization.XMLSerialization
         {
             Stream memStream = new MemoryStream();
             Serialize(item, memStream);
+            // Rewound here, so the XML is read from the start; the stream overload leaves the
+            // caller's stream where the XML ends.
+            memStream.Position = 0;
 
             StreamReader reader = new StreamReader(memStream);
             stream = reader.ReadToEnd(); ;
@@ -40,9 +43,6 @@ namespace Zalritro.Serialization.XMLSerialization
         {
             _serializer = new XmlSerializer(typeof(T));
             _serializer.Serialize(stream, item);
-            // Rewinding lets the string overload read the XML from the start, and it requires a
-            // seekable stream.
-            stream.Position = 0;
         }
     }
 }

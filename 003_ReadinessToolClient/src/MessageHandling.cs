@@ -66,7 +66,7 @@ namespace ReadinessTool.Client {
             int retry = 0;
             while (!isSuccess && retry <= maxRetry) {
                 try {
-                    var response = await httpClient.GetAsync(path);
+                    using (var response = await httpClient.GetAsync(path))
                     isSuccess = response.IsSuccessStatusCode;
                     retry++;
                 } catch (Exception ex) {
@@ -77,6 +77,7 @@ namespace ReadinessTool.Client {
                 // second.
                 await Task.Delay(1000);
             }
+            httpClient.Dispose();
             return new GetConfigResult() { IsSuccess = isSuccess, Path = path };
         }
 

@@ -23,9 +23,9 @@ namespace ReadinessTool.Client
             if (response.MessageException != null && response.LastMessages.Any())
             {
                 // Trims the queue so the preceding messages and the response fit together. For
-                // example, with a limit of 10 and 3 preceding messages, the queue is cut to 7
+                // example, with a limit of 10 and 3 preceding messages, the queue is cut to 6
                 // entries, and then 3 + 1 are added.
-                while (!(MessagesQueue.Count() < LimitQueueLength - response.LastMessages.Count() + 1))
+                while (MessagesQueue.Any() && !(MessagesQueue.Count() < LimitQueueLength - response.LastMessages.Count()))
                 {
                     RemoveMessageFromQueue();
                 }

@@ -74,13 +74,17 @@ namespace ReadinessTool.Client
                     {
                         IMessageHandler<RpcMessageRequest, RpcMessageResponse> handler = MessageHandlerFactory.GetClient(region);
 
-                        SendReceive(handler, region);
+                        SendReceive(handler, region).Wait();
                     }
+                }
+                catch (Exception ex)
+                {
+                    MessageHandling.ForLog(ex);
+                }
+                finally
+                {
                     // Wait SendingDelayInSeconds between send\receive
                     Task.Delay(SendingDelayInSeconds * 1000).Wait();
-                }
-                catch
-                {
                 }
             }
         }

@@ -137,16 +137,29 @@ namespace Obvivan.DocStorage.DynamoDB
         public IEnumerable<string> GetIdsByCreateDateFilter(DateTime startDate, DateTime endDate)
         {
             var request = PrepareScanRequestWithDateFilter(startDate, endDate);
+            var ids = new List<string>();
+            // A scan page stops at 1 MB; each next page starts after the last key of the one before.
+            do
+            {
             var response = _amazonClient.Scan(request);
             // Only "id" was requested, so each returned item carries just that attribute.
-            return response.Items.Select(item => item["id"].S);
+            ids.AddRange(response.Items.Select(item => item["id"].S));
+            request.ExclusiveStartKey = response.LastEvaluatedKey;
+            } while (request.ExclusiveStartKey.Count > 0);
+            return ids;
         }
 
         public async Task<IEnumerable<string>> GetIdsByCreateDateFilterAsync(DateTime startDate, DateTime endDate, CancellationToken token = default(CancellationToken))
         {
             var request = PrepareScanRequestWithDateFilter(startDate, endDate);
+            var ids = new List<string>();
+            do
+            {
             var response = await _amazonClient.ScanAsync(request, token);
-            return response.Items.Select(item => item["id"].S);
+            ids.AddRange(response.Items.Select(item => item["id"].S));
+            request.ExclusiveStartKey = response.LastEvaluatedKey;
+            } while (request.ExclusiveStartKey.Count > 0);
+            return ids;
         }
 
         private ScanRequest PrepareScanRequestWithDateFilter(DateTime startDate, DateTime endDate)

@@ -29,7 +29,7 @@ namespace Obvivan.DocStorage.S3
         [ConfigurationProperty("S3ServiceUrl", IsRequired = true)]
         public string S3ServiceUrl
         {
-            get { return (string)this["S3ServiceUrl"]; }
+            get { return Expansive.Expand(this["S3ServiceUrl"] as string); }
             set { this["S3ServiceUrl"] = value; }
         }
 

@@ -39,7 +39,7 @@ namespace Obvivan.DocStorage.S3
             });
            
             _bucket = ConfigurationManager.AppSettings["Bucket"];
-            GrantPublicAccessForFiles = true;
+            GrantPublicAccessForFiles = false;
         }
 
         public S3DocStorageClient(IAmazonS3 amazonClient, string bucket, IObjectSerializer serializer = null)
@@ -47,7 +47,7 @@ namespace Obvivan.DocStorage.S3
             _serializer = new DefaultSerializer();
             _amazonClient = amazonClient;
             _bucket = bucket;
-            GrantPublicAccessForFiles = true;
+            GrantPublicAccessForFiles = false;
             if (serializer != null)
             {
                 _serializer = serializer;
@@ -65,7 +65,7 @@ namespace Obvivan.DocStorage.S3
                 RegionEndpoint = awsRegion
             });
             _bucket = AwsS3ConfigurationSection.Settings(sectionName).Bucket;
-            GrantPublicAccessForFiles = true;
+            GrantPublicAccessForFiles = false;
             
             if (serializer != null)
             {
@@ -155,7 +155,7 @@ namespace Obvivan.DocStorage.S3
 
         public async Task<bool> RemoveAsync(string key, CancellationToken cancellationToken = new CancellationToken())
         {
-            if (!Task.Factory.StartNew(() => ExistsAsync(key, cancellationToken), cancellationToken).Result.Result)
+            if (!await ExistsAsync(key, cancellationToken))
                 return false;
             DeleteObjectRequest deleteObjectRequest = new DeleteObjectRequest
             {
@@ -180,11 +180,11 @@ namespace Obvivan.DocStorage.S3
         private async Task<bool> AddAsync(StoreMode mode, string key, object value, 
             CancellationToken cancellationToken = new CancellationToken())
         {
-            if (mode == StoreMode.Add && ExistsAsync(key, cancellationToken).Result)
+            if (mode == StoreMode.Add && await ExistsAsync(key, cancellationToken))
             {
                 throw new Exception("AddAsync : The mode is 'Add' but the key already exist.");
             }
-            if (mode == StoreMode.Replace && !ExistsAsync(key, cancellationToken).Result)
+            if (mode == StoreMode.Replace && !await ExistsAsync(key, cancellationToken))
             {
                 throw new Exception("AddAsync : The mode is 'Replace' but the key doesn't exist.");
             }
@@ -205,11 +205,11 @@ namespace Obvivan.DocStorage.S3
         public async Task<bool> AddFileAsync(StoreMode mode, string key, string filePath,
            CancellationToken cancellationToken = new CancellationToken())
         {
-            if (mode == StoreMode.Add && ExistsAsync(key, cancellationToken).Result)
+            if (mode == StoreMode.Add && await ExistsAsync(key, cancellationToken))
             {
                 throw new Exception("AddAsync : The mode is 'Add' but the key already exist.");
             }
-            if (mode == StoreMode.Replace && !ExistsAsync(key, cancellationToken).Result)
+            if (mode == StoreMode.Replace && !await ExistsAsync(key, cancellationToken))
             {
                 throw new Exception("AddAsync : The mode is 'Replace' but the key doesn't exist.");
             }

@@ -27,12 +27,12 @@ namespace Zalritro.Net.ProxyManager
 
         public override string ToString()
         {
-            // A blank password becomes a single space so First and Last have a character; this
-            // changes the stored Password.
-            this.Password = string.IsNullOrWhiteSpace(this.Password) ? " " : this.Password;            
+            // A blank password shows as a single space so First and Last have a character; the
+            // stored Password stays as it is.
+            var password = string.IsNullOrWhiteSpace(this.Password) ? " " : this.Password;
             string str = "ProxyURL: {0} \nPort: {1} \nBypassOnLocal: {2} \nUsername: {3} \nPW: {4}";
             // Only the first and last characters show, e.g. "secret" prints as "s*****t".
-            return string.Format(str, ProxyURL, Port, BypassOnLocal, Username,  string.Format("{0}*****{1}", Password.First(), Password.Last()));
+            return string.Format(str, ProxyURL, Port, BypassOnLocal, Username,  string.Format("{0}*****{1}", password.First(), password.Last()));
         }
     }
 }

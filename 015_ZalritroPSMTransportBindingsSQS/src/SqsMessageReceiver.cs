@@ -43,7 +43,8 @@ namespace Zalritro.PSM.TransportBindings.SQS
 
         public override async Task<GetMessageResponse<T>> GetMessageAsync(GetMessageRequest request, CancellationToken cancellationToken = default(CancellationToken))
         {
-            var linkedCancellationToken = CreateTimeoutToken(cancellationToken, this.ForcedTimeout);
+            using var timeoutTokenSource = CreateTimeoutToken(cancellationToken, this.ForcedTimeout);
+            var linkedCancellationToken = timeoutTokenSource.Token;
             var response = await _amazonSqs.ReceiveMessageAsync(new Amazon.SQS.Model.ReceiveMessageRequest { MaxNumberOfMessages = 1, QueueUrl = _queueUrl, WaitTimeSeconds = _waitTimeSeconds }, linkedCancellationToken).ConfigureAwait(false);
             // An empty receive, as when the long poll ends with no message, gives back null rather
             // than an empty response.
@@ -64,7 +65,8 @@ namespace Zalritro.PSM.TransportBindings.SQS
         /// </summary>
         public override async Task<List<GetMessageResponse<T>>> GetMessagesAsync(GetMessagesRequest request, CancellationToken cancellationToken = default(CancellationToken))
         {
-            var linkedCancellationToken = CreateTimeoutToken(cancellationToken, this.ForcedTimeout);
+            using var timeoutTokenSource = CreateTimeoutToken(cancellationToken, this.ForcedTimeout);
+            var linkedCancellationToken = timeoutTokenSource.Token;
             var response = await _amazonSqs.ReceiveMessageAsync(new Amazon.SQS.Model.ReceiveMessageRequest
             {
                 MaxNumberOfMessages = request.MaxNumberOfMessages,
@@ -136,15 +138,15 @@ namespace Zalritro.PSM.TransportBindings.SQS
 
         /// <summary>
         /// Each call makes a CancellationTokenSource that cancels after millisecondsDelay, or
-        /// sooner when the caller's token fires. The source and its registration are not disposed
-        /// here. With the default 25000 ms, a receive is cut off after 25 seconds even if the
-        /// caller never cancels.
+        /// sooner when the caller's token fires. The caller disposes it, which also removes its
+        /// registration on the caller's token. With the default 25000 ms, a receive is cut off
+        /// after 25 seconds even if the caller never cancels.
         /// </summary>
-        internal static CancellationToken CreateTimeoutToken(CancellationToken parentToken, int millisecondsDelay)
+        internal static CancellationTokenSource CreateTimeoutToken(CancellationToken parentToken, int millisecondsDelay)
         {
-            var newToken = new CancellationTokenSource(millisecondsDelay);
-            parentToken.Register(() => newToken.Cancel());
-            return newToken.Token;
+            var newToken = CancellationTokenSource.CreateLinkedTokenSource(parentToken);
+            newToken.CancelAfter(millisecondsDelay);
+            return newToken;
         }
 
         public override async Task RestoreMessageAsync(RestoreMessageRequest request, CancellationToken cancellationToken = default(CancellationToken))

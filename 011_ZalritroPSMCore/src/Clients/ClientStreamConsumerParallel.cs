@@ -93,10 +93,10 @@ namespace Zalritro.PSM.Core.Clients
         {
             // Each listener gets its own LifeTime timer, so with 3 tasks and a 10 s LifeTime every
             // task stops about 10 s after it starts, independently of the others.
-            var cancellationTokenSource = new CancellationTokenSource(_options.LifeTime);
+            using var cancellationTokenSource = new CancellationTokenSource(_options.LifeTime);
 
             //use combined token sources, which will check for linked cancel, in case some task fails - all wil fail
-            var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, cancellationTokenSource.Token);
+            using var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, cancellationTokenSource.Token);
 
             var result = new List<R>();
 

@@ -201,8 +201,10 @@ namespace Zalritro.PSM.Core.Services
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
+                // Nothing awaits this task, so a failure to send, delete or restore is reported here.
+                RaiseMessageHandlingFailedEvent(e);
                 throw;
             }
             finally

@@ -12,11 +12,11 @@ namespace Zalritro.PSM.Core.Utility
         public static async Task Do(Func<CancellationToken, Task> method, TimeSpan timeout,
             TimeSpan timeToWait, CancellationToken cancellationToken)
         {
-            var timeoutToken = new CancellationTokenSource(timeout);
+            using var timeoutToken = new CancellationTokenSource(timeout);
 
             // Caller cancellation is forwarded into the timeout source, so one token covers both
-            // the time limit and the caller.
-            cancellationToken.Register(timeoutToken.Cancel);
+            // the time limit and the caller. Both are released when the polling ends.
+            using var callerRegistration = cancellationToken.Register(timeoutToken.Cancel);
 
             Exception exception = null;
 
@@ -60,8 +60,8 @@ namespace Zalritro.PSM.Core.Utility
             Func<CancellationToken, Task<DoResult<T>>> method, TimeSpan timeout,
             TimeSpan timeToWait, CancellationToken cancellationToken)
         {
-            var timeoutToken = new CancellationTokenSource(timeout);
-            cancellationToken.Register(timeoutToken.Cancel);
+            using var timeoutToken = new CancellationTokenSource(timeout);
+            using var callerRegistration = cancellationToken.Register(timeoutToken.Cancel);
 
             Exception exception = null;
 
@@ -101,8 +101,8 @@ namespace Zalritro.PSM.Core.Utility
             }
 
             // Time ran out after an unsuccessful result, so that result's value is returned
-            // anyway.
-            return result.Result;
+            // anyway; with no attempt made at all, the default is.
+            return result == null ? default(T) : result.Result;
         }
     }
 

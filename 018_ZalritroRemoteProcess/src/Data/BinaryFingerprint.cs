@@ -27,7 +27,8 @@ namespace Zalritro.RemoteProcess.Data
 
         public override string ToString()
         {
-            return Fingerprint.ToString();
+            // The bytes as they go on the wire, base64 encoded; empty when none were set.
+            return Fingerprint == null ? string.Empty : System.Convert.ToBase64String(Fingerprint);
         }
 
         #endregion

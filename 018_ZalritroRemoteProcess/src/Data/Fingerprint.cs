@@ -79,7 +79,7 @@ namespace Zalritro.RemoteProcess.Data
         {
             // Every field goes into the string, including Token.
             return string.Format(
-                "Fingerprint:MachineId={0},ClientId={1},Token={2},MachineFingerprint={3},SessionFingerprint={4},StoneFingerprint={5},InstanceFingerprint{6}",
+                "Fingerprint:MachineId={0},ClientId={1},Token={2},MachineFingerprint={3},SessionFingerprint={4},StoneFingerprint={5},InstanceFingerprint={6}",
                 MachineId,
                 ClientId,
                 Token,
