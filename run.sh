@@ -14,7 +14,7 @@ export AWS_DEFAULT_REGION=eu-west-1 AWS_REGION=eu-west-1
 # Mono: lets the Windows path of logFilesPath (.\logs\...) work as it is.
 export MONO_IOMAP=all
 
-dotnet build -nologo -v q 003_ReadinessToolClient/ReadinessTool.Client.csproj
+dotnet build -nologo -v q ReadinessTool.Client/ReadinessTool.Client.csproj
 dotnet build -nologo -v q stubs/ReadinessServer/ReadinessServer.csproj
 
 pids=()
@@ -52,5 +52,5 @@ for region in IL US; do
 done
 
 # In its own folder, where log4net writes logs/ and logFilesPath looks.
-cd 003_ReadinessToolClient/bin/Debug/net48
+cd ReadinessTool.Client/bin/Debug/net48
 mono ReadinessTool.Client.exe "$@"
