@@ -9,10 +9,10 @@ namespace Zalritro.Serialization.XMLSerialization
     public class XmlSerialization : ISerializer
     {
         private XmlSerializer _serializer;
-        public T Deserialize<T>(string stream)
+        public T Deserialize<T>(string input)
         {
            // The text is encoded as UTF-8 bytes before being parsed.
-           byte[] byteStream = System.Text.Encoding.UTF8.GetBytes(stream);
+           byte[] byteStream = System.Text.Encoding.UTF8.GetBytes(input);
            MemoryStream memStream = new MemoryStream(byteStream); 
            return Deserialize<T>(memStream);
         }
@@ -26,7 +26,7 @@ namespace Zalritro.Serialization.XMLSerialization
         }
 
 
-        public void Serialize<T>(T item, out string stream)
+        public void Serialize<T>(T item, out string output)
         {
             Stream memStream = new MemoryStream();
             Serialize(item, memStream);
@@ -35,7 +35,7 @@ namespace Zalritro.Serialization.XMLSerialization
             memStream.Position = 0;
 
             StreamReader reader = new StreamReader(memStream);
-            stream = reader.ReadToEnd(); ;
+            output = reader.ReadToEnd();
 
         }
 
