@@ -22,7 +22,7 @@ namespace ReadinessTool.Interface.Messages
             // literal braces around Source.
             return Header == null
                 ? string.Format("TrackID=,Source={{{0}}},SiteName={1},RoundTrip=,,Exception={2},Region={3}", Source, SiteName, MessageException ?? "none", Region)
-                : string.Format("TrackID={0},Source={{{1}}},SiteName={2},RoundTrip={3},{4},Exception={5},Region={6}", ((RpcHeaderBase)Header).TrackId, Source, SiteName, (Header.Timing.ResponseRecieved - Header.Timing.RequestSent).TotalMilliseconds, Header.Timing, MessageException ?? "none", Region);
+                : string.Format("TrackID={0},Source={{{1}}},SiteName={2},RoundTrip={3},{4},Exception={5},Region={6}", Header.TrackId, Source, SiteName, (Header.Timing.ResponseRecieved - Header.Timing.RequestSent).TotalMilliseconds, Header.Timing, MessageException ?? "none", Region);
         }
     }
 }
