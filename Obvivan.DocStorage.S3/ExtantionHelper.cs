@@ -10,12 +10,12 @@ namespace Obvivan.DocStorage.S3
     {
         public static MemoryStream ToMemoryStream(this object o)
         {
-            var stream1 = new MemoryStream();
-            var bFormatter1 = new BinaryFormatter();
-            bFormatter1.Serialize(stream1, o);
-            stream1.Position = 0;
+            var stream = new MemoryStream();
+            var formatter = new BinaryFormatter();
+            formatter.Serialize(stream, o);
+            stream.Position = 0;
 
-            return stream1;
+            return stream;
 
         }
     }

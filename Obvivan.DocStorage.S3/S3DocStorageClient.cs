@@ -197,9 +197,9 @@ namespace Obvivan.DocStorage.S3
             putObjectRequest.InputStream = _serializer.Serialize(value);
             if (GrantPublicAccessForFiles)
                 putObjectRequest.CannedACL = S3CannedACL.PublicRead;
-            var putObejctResponse = await _amazonClient.PutObjectAsync(putObjectRequest, cancellationToken);
+            var putObjectResponse = await _amazonClient.PutObjectAsync(putObjectRequest, cancellationToken);
 
-            return putObejctResponse.HttpStatusCode == System.Net.HttpStatusCode.OK;
+            return putObjectResponse.HttpStatusCode == System.Net.HttpStatusCode.OK;
         }
 
         public async Task<bool> AddFileAsync(StoreMode mode, string key, string filePath,
@@ -222,9 +222,9 @@ namespace Obvivan.DocStorage.S3
             };
             if (GrantPublicAccessForFiles)
                 putObjectRequest.CannedACL = S3CannedACL.PublicRead;
-            var putObejctResponse = await _amazonClient.PutObjectAsync(putObjectRequest, cancellationToken);
+            var putObjectResponse = await _amazonClient.PutObjectAsync(putObjectRequest, cancellationToken);
 
-            return putObejctResponse.HttpStatusCode == System.Net.HttpStatusCode.OK;
+            return putObjectResponse.HttpStatusCode == System.Net.HttpStatusCode.OK;
         }
 
         //Utility
