@@ -28,7 +28,7 @@ namespace Zalritro.Messaging.RPC
         {
             // Casts the stored timing, so assigning any other ITrackableTiming through the base
             // property makes this getter throw InvalidCastException.
-            get { return ((TimeTracker)(base.Timing)); }
+            get { return (TimeTracker)base.Timing; }
             set { base.Timing = value; }
         }
 

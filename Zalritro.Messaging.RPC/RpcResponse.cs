@@ -11,7 +11,7 @@ namespace Zalritro.Messaging.RPC
         /// <summary>
         /// Rpc header
         /// </summary>
-        public new RpcHeader Header { get { return ((RpcHeader)(base.Header)); } set { base.Header = value; } }
+        public new RpcHeader Header { get { return (RpcHeader)base.Header; } set { base.Header = value; } }
 
         /// <summary>
         /// Rpc response
