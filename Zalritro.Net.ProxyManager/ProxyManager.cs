@@ -39,11 +39,11 @@ namespace Zalritro.Net.ProxyManager
         {
             // UriBuilder accepts a bare host such as "localhost" and adds the http scheme; any
             // path or port in the address is dropped by the next line.
-            var us = new UriBuilder(uri).Uri;
+            var builtUri = new UriBuilder(uri).Uri;
             // Port always comes from Port, so a port written in ProxyURL is ignored; a port of 0
             // or outside 0-65535 is not checked here.
-            us = new UriBuilder(us.Scheme, us.Host, port).Uri;
-            return us;
+            builtUri = new UriBuilder(builtUri.Scheme, builtUri.Host, port).Uri;
+            return builtUri;
         }       
     }
 }
