@@ -9,7 +9,7 @@ namespace Zalritro.PSM.Core.Senders
 {
     public class PollingMessageSender<T> : MessagePoolingSenderBase<T>
     {
-        [OnMethodBoundaryAspect_s.Tracer]
+        [Tracer]
         public PollingMessageSender(IMessageSender<T> innerSender, TimeSpan timeout, TimeSpan timeToWait)
         {
             try
@@ -37,11 +37,11 @@ namespace Zalritro.PSM.Core.Senders
         /// Setting Timeout after construction skips the check that it is not shorter than
         /// TimeToWait.
         /// </summary>
-        public TimeSpan Timeout { [OnMethodBoundaryAspect_s.Tracer] get { return timeout; } [OnMethodBoundaryAspect_s.Tracer] set { timeout = value; } }
+        public TimeSpan Timeout { [Tracer] get { return timeout; } [Tracer] set { timeout = value; } }
         TimeSpan timeToWait;
-        public TimeSpan TimeToWait { [OnMethodBoundaryAspect_s.Tracer] get { return timeToWait; } [OnMethodBoundaryAspect_s.Tracer] set { timeToWait = value; } }
+        public TimeSpan TimeToWait { [Tracer] get { return timeToWait; } [Tracer] set { timeToWait = value; } }
 
-        [OnMethodBoundaryAspect_s.Tracer]
+        [Tracer]
         public async override Task<SendMessageResponse> SendMessageAsync(SendMessageRequest<T> message, System.Threading.CancellationToken cancellationToken = default(CancellationToken))
         {
             try
@@ -69,7 +69,7 @@ namespace Zalritro.PSM.Core.Senders
             }
         }
 
-        [OnMethodBoundaryAspect_s.Tracer]
+        [Tracer]
         public async override Task<SendMessageResponse> SendExceptionAsync(SendExceptionRequest message, System.Threading.CancellationToken cancellationToken = default(CancellationToken))
         {
             try

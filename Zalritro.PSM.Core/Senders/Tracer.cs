@@ -1,7 +1,7 @@
 using System;
 using Obvivan.Logging;
 
-namespace OnMethodBoundaryAspect_s
+namespace Zalritro.PSM.Core.Senders
 {
     /// <summary>
     /// Traces entry, exit and time taken at Debug.
