@@ -101,8 +101,7 @@ namespace Zalritro.PSM.Core.Services
 
                     try
                     {
-                        var msgs = await GetMessages(new GetMessagesRequest() { MaxNumberOfMessages = MaxReadMessageCount }, _cancellationTokenSource.Token);
-                        list = msgs;
+                        list = await GetMessages(new GetMessagesRequest() { MaxNumberOfMessages = MaxReadMessageCount }, _cancellationTokenSource.Token);
                     }
                     catch { }
 
@@ -299,8 +298,7 @@ namespace Zalritro.PSM.Core.Services
 
         internal virtual async Task<List<GetMessageResponse<T>>> GetMessages(GetMessagesRequest request, CancellationToken cancellationToken)
         {
-            var res = await InputChannel.GetMessagesAsync(request, cancellationToken);
-            return res;
+            return await InputChannel.GetMessagesAsync(request, cancellationToken);
         }
 
         public override bool Stop()
@@ -331,9 +329,9 @@ namespace Zalritro.PSM.Core.Services
                 {
                     // This waits up to 30 seconds for the worker, including its drain of in-flight
                     // messages. It returns true only if the worker finished in that time.
-                    bool _taskCancelled = _mainWorker.Wait(new TimeSpan(0, 0, 30));
+                    bool workerFinished = _mainWorker.Wait(new TimeSpan(0, 0, 30));
 
-                    if (_taskCancelled)
+                    if (workerFinished)
                     {
                         ChangeState(ServiceStatesEnum.Stopped);
                         return true;
