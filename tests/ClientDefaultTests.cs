@@ -9,7 +9,7 @@ using Zalritro.RemoteProcess.Messaging;
 
 namespace ReadinessTool.Tests
 {
-    /// <summary>ClientDefault (JOBS.md L3) as PsmClientFactory builds it from a Unity section, and its addressing rules.</summary>
+    /// <summary>ClientDefault as PsmClientFactory builds it from a Unity section, and its addressing rules.</summary>
     [Collection("PSM config")]
     public class ClientDefaultTests
     {

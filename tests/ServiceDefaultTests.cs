@@ -20,7 +20,7 @@ using Obvivan.DocStorage.S3;
 
 namespace ReadinessTool.Tests
 {
-    /// <summary>ServiceDefault (JOBS.md L4) over SQS in and storage out, its rules over in-memory channels, and ServiceContainer (L5).</summary>
+    /// <summary>ServiceDefault over SQS in and storage out, its rules over in-memory channels, and ServiceContainer.</summary>
     public class ServiceDefaultTests
     {
         [Fact]

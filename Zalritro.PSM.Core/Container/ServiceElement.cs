@@ -18,7 +18,7 @@ namespace Zalritro.PSM.Core.Container
         [Log]
         public string Name
         {
-            get { return ((string)(base["Name"])); }
+            get { return (string)base["Name"]; }
             set { base["Name"] = value; }
         }
     }

@@ -9,18 +9,18 @@ namespace Zalritro.PSM.Core.Extensions
     public static class TrackableExtensions
     {
         [Log]
-        public static void CopyTo(this ITrackableHeader soruce, ITrackableHeader target)
+        public static void CopyTo(this ITrackableHeader source, ITrackableHeader target)
         {
-            target.TrackId = soruce.TrackId;
-            soruce.Timing.CopyTo(target.Timing);
+            target.TrackId = source.TrackId;
+            source.Timing.CopyTo(target.Timing);
         }
         [Log]
-        public static void CopyTo(this ITrackableTiming soruce, ITrackableTiming target)
+        public static void CopyTo(this ITrackableTiming source, ITrackableTiming target)
         {
-            target.RequestHandled = soruce.RequestHandled;
-            target.RequestHandling = soruce.RequestHandling;
-            target.RequestSent = soruce.RequestSent;
-            target.ResponseRecieved = soruce.ResponseRecieved;
+            target.RequestHandled = source.RequestHandled;
+            target.RequestHandling = source.RequestHandling;
+            target.RequestSent = source.RequestSent;
+            target.ResponseRecieved = source.ResponseRecieved;
         }
     }
 }
