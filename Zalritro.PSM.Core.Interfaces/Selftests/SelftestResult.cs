@@ -32,7 +32,6 @@ namespace Zalritro.PSM.Core.Interfaces.Selftests
             if (String.IsNullOrEmpty(callerName))
             {
                 var method = new System.Diagnostics.StackTrace().GetFrame(1).GetMethod();
-                var className = method.ReflectedType.Name;
                 Name = string.Format("{0}.{1}", method.ReflectedType, method.Name);
             }
             else
