@@ -66,13 +66,12 @@ namespace Zalritro.PSM.Interceptors {
 				if (Sender == null) {
 					throw new ArgumentNullException(nameof(Sender), "is required property and can't be null");
 				}
-				var sender = Sender;
 				var request = new SendMessageRequest<string>()
 				{
 					Address = Guid.NewGuid().ToString(),
 					Body = inputMessage,
 				};
-				var response = await sender.SendMessageAsync(request, default(CancellationToken)).ConfigureAwait(false);
+				var response = await Sender.SendMessageAsync(request, default(CancellationToken)).ConfigureAwait(false);
 				return string.Format("ReferenceId:{0}", response.MessageId);
 			}
 
@@ -87,12 +86,11 @@ namespace Zalritro.PSM.Interceptors {
 					throw new ArgumentNullException(nameof(Receiver), "is required property and can't be null");
 				}
 				var referenceId = match.Groups["value"].Value;
-				var receiver = Receiver;
 				var request = new GetMessageRequest()
 				{
 					Address = referenceId,
 				};
-				var response = await receiver.GetMessageAsync(request, default(CancellationToken)).ConfigureAwait(false);
+				var response = await Receiver.GetMessageAsync(request, default(CancellationToken)).ConfigureAwait(false);
 				// A missing stored body is an error rather than returning the reference text.
 				if (response == null) {
 					throw new InvalidOperationException("Can't retrive message by ReferenceId:" + referenceId);
