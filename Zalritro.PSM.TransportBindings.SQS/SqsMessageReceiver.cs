@@ -50,8 +50,7 @@ namespace Zalritro.PSM.TransportBindings.SQS
             // than an empty response.
             if (response != null && response.Messages.Count > 0)
             {
-                var getMessageResponse = await ProcessReceivedMessage(response.Messages[0], linkedCancellationToken).ConfigureAwait(false);
-                return getMessageResponse;
+                return await ProcessReceivedMessage(response.Messages[0], linkedCancellationToken).ConfigureAwait(false);
             }
             else
             {
@@ -144,9 +143,9 @@ namespace Zalritro.PSM.TransportBindings.SQS
         /// </summary>
         internal static CancellationTokenSource CreateTimeoutToken(CancellationToken parentToken, int millisecondsDelay)
         {
-            var newToken = CancellationTokenSource.CreateLinkedTokenSource(parentToken);
-            newToken.CancelAfter(millisecondsDelay);
-            return newToken;
+            var timeoutTokenSource = CancellationTokenSource.CreateLinkedTokenSource(parentToken);
+            timeoutTokenSource.CancelAfter(millisecondsDelay);
+            return timeoutTokenSource;
         }
 
         public override async Task RestoreMessageAsync(RestoreMessageRequest request, CancellationToken cancellationToken = default(CancellationToken))
