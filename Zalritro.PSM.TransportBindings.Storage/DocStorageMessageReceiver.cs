@@ -91,9 +91,9 @@ namespace Zalritro.PSM.TransportBindings.Storage
 			}
 			try
 			{
-				T body2 = base.Serializer.Deserialize<T>(body);
+				T deserializedBody = base.Serializer.Deserialize<T>(body);
 				GetMessageResponse<T> getMessageResponse = new GetMessageResponse<T>();
-				getMessageResponse.Body = body2;
+				getMessageResponse.Body = deserializedBody;
 				// The storage key is both the message id and the handle, so a later delete with
 				// this value removes the same entry.
 				getMessageResponse.MessageId = key;
@@ -109,17 +109,17 @@ namespace Zalritro.PSM.TransportBindings.Storage
 				// A body that cannot be read as T may be a serialized exception sent back by the
 				// remote side; if it deserializes as one, it is rethrown as the inner exception
 				// instead of being reported as a parse failure.
-				Exception ex2 = null;
+				Exception remoteException = null;
 				try
 				{
-					ex2 = base.Serializer.Deserialize<Exception>(body);
+					remoteException = base.Serializer.Deserialize<Exception>(body);
 				}
 				catch
 				{
 				}
-				if (ex2 != null)
+				if (remoteException != null)
 				{
-					throw new Exception("Remote processing exception received", ex2);
+					throw new Exception("Remote processing exception received", remoteException);
 				}
 				throw new Exception("Exception on deserialize. Received message body:" + body, innerException);
 			}
@@ -136,14 +136,14 @@ namespace Zalritro.PSM.TransportBindings.Storage
 			SelftestResult selftestResult = new SelftestResult("");
 			// A fresh GUID key with CreateOnly keeps the probe from overwriting an existing
 			// message; a false result from store or remove counts as a failure.
-			string text = ComposeKey(Guid.NewGuid().ToString());
+			string key = ComposeKey(Guid.NewGuid().ToString());
 			try
 			{
-				if (!_storage.Store(StoreMode.CreateOnly, text, "self test message"))
+				if (!_storage.Store(StoreMode.CreateOnly, key, "self test message"))
 				{
 					throw new Exception("Operation store, false result returned");
 				}
-				if (!_storage.Remove(text))
+				if (!_storage.Remove(key))
 				{
 					throw new Exception("Operation remove, false result returned");
 				}

@@ -85,14 +85,14 @@ namespace Zalritro.PSM.TransportBindings.Storage
             var result = new SelftestResult("");
             // A fresh GUID key keeps the test entry apart from real message keys, and the entry is
             // removed again below.
-            var text = Guid.NewGuid().ToString();
-            var invalidAddr = ComposeKey(text);
+            var address = Guid.NewGuid().ToString();
+            var key = ComposeKey(address);
             try
             {
-                var r = _storage.Store(StoreMode.Rewrite, invalidAddr, "self test message");
+                var r = _storage.Store(StoreMode.Rewrite, key, "self test message");
                 if (!r)
                     throw new Exception("Operation store, false result returned");
-                r = _storage.Remove(invalidAddr);
+                r = _storage.Remove(key);
                 if (!r)
                     throw new Exception("Operation remove, false result returned");
                 // Status is true only when both the store and the remove return true. Any failure
