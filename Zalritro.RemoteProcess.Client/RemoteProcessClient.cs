@@ -84,9 +84,7 @@ namespace Zalritro.RemoteProcess.Client
                 if (request.Header.TrackId == Guid.Empty)
                     request.Header.TrackId = Guid.NewGuid();
 
-                var handleResult = await _messageHandler.HandleMessageAsync(request, cancellationToken);
-
-                result = handleResult;
+                result = await _messageHandler.HandleMessageAsync(request, cancellationToken);
 
                 if (result == null)
                 {

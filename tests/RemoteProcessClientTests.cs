@@ -18,7 +18,7 @@ using RpcResponse = Zalritro.RemoteProcess.Messaging.ResponseTypes.RpcResponse;
 
 namespace ReadinessTool.Tests
 {
-    /// <summary>RemoteProcessClient (JOBS.md L15) over the IL client section with a server answering, its error rules, and ClientSense.</summary>
+    /// <summary>RemoteProcessClient over the IL client section with a server answering, its error rules, and ClientSense.</summary>
     [Collection("PSM config")]
     public class RemoteProcessClientTests
     {
