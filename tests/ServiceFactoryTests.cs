@@ -8,7 +8,7 @@ using Zalritro.RPM.Client.Factory;
 
 namespace ReadinessTool.Tests
 {
-    /// <summary>ServiceFactory and its client factories over the regions of tests/App.config, and CommunicationTester (JOBS.md L16).</summary>
+    /// <summary>ServiceFactory and its client factories over the regions of tests/App.config, and CommunicationTester.</summary>
     [Collection("PSM config")]
     public class ServiceFactoryTests
     {
