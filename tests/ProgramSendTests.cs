@@ -13,7 +13,7 @@ using Zalritro.RPM.Client.Factory;
 namespace ReadinessTool.Tests
 {
     /// <summary>
-    /// The program's send path (JOBS.md P1-P3): MessageHandling.SendMessageAsync through the region's client from
+    /// The program's send path: MessageHandling.SendMessageAsync through the region's client from
     /// MessageHandlerFactory, as Program.SendReceive calls it, with the sense report and SenseMessageSent.
     /// </summary>
     [Collection("PSM config")]

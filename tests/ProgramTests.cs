@@ -13,7 +13,7 @@ namespace ReadinessTool.Tests
 {
     /// <summary>
     /// The program's own jobs beside the send path: the queue of earlier results (limitQueueLength 5 in
-    /// App.config), deleting the log files (P5) and fetching the config files (P6).
+    /// App.config), deleting the log files and fetching the config files.
     /// </summary>
     public class ProgramTests
     {
