@@ -46,8 +46,7 @@ namespace Zalritro.Serialization.BlankSerialization
                 throw new ArgumentException("Can't deserialize input to 'T' that is not of type 'string'");
             }
 
-            T result = (T)(object)input;
-            return result;
+            return (T)(object)input;
         }
 
         public virtual T Deserialize<T>(Stream stream)
@@ -61,9 +60,7 @@ namespace Zalritro.Serialization.BlankSerialization
             // current position.
             using (StreamReader reader = new StreamReader(stream))
             {
-                string resultAsString = reader.ReadToEnd();
-                T result = (T)(object)resultAsString;
-                return result;
+                return (T)(object)reader.ReadToEnd();
             }
         }
     }
